@@ -1,7 +1,14 @@
 using System;
 using System.Collections.Generic;
 using System.Data;
+using System.Data.Common;
+using System.Data.SqlClient;
+using System.Drawing;
+using System.Globalization;
 using System.IO.IsolatedStorage;
+using System.Linq;
+using System.Text.RegularExpressions;
+using System.Windows.Forms;
 
 namespace SharePointBySql
 {
@@ -28,5 +35,396 @@ namespace SharePointBySql
             }
             return dt;
         }
+
+        #region Session state
+        public enum SharepointAccess { ObjectModel, WebService }
+
+        public static SharepointAccess sharepointAccess = SharepointAccess.ObjectModel;
+        // address of the top web, ending with "/"
+        public static string website = "";
+        public static bool useDefaultCredentials = true;
+        public static string username = "";
+        public static string domain = "";
+        public static string password = "";
+        // cache of the sub-webs' addresses, reset when the site changes
+        public static string[] ALL_SUBSITES_URL = null;
+        public static DatabaseParameters databaseParameters = new DatabaseParameters();
+
+        // blank placeholders of the status images
+        public static Image imgStatusReady = new Bitmap(16, 16);
+        public static Image imgQueryFeedbackSuccessfully = new Bitmap(16, 16);
+        public static Image imgQueryFeedbackError = new Bitmap(16, 16);
+
+        // names this session's tables, so that sessions sharing a database keep apart
+        private static readonly string sessionPrefix = "SpBySql_" + Guid.NewGuid().ToString("N").Substring(0, 8) + "_";
+        // the list tables made for the last query, by table name
+        private static Dictionary<string, TableInfo> sessionTables = new Dictionary<string, TableInfo>();
+        #endregion
+
+        #region Lists and types
+        public static List<string> BADCOLUMNS = new List<string> { "SPBYSQL_ID" };
+        // the field types (TypeAsString, upper case) that a commit writes to a list
+        public static List<string> COLUMNTYPES_FORCHECK = new List<string> { "TEXT", "NOTE", "CHOICE", "NUMBER", "CURRENCY", "INTEGER", "DATETIME", "BOOLEAN" };
+        public static char[] CHARARRAY_SPLIT_TABLESINQUERY = new char[] { ' ', '\t', '\r', '\n', ',', ';', '(', ')', '=', '<', '>', '!', '+', '*', '.' };
+        // the second pass finds bracketed names, spaces included
+        public static char[] CHARARRAY_SPECIALCHARS_SPLIT_TABLESINQUERY = new char[] { '[', ']' };
+
+        public static ColumnInfo getColumnInfoBySPType(string spType)
+        {
+            ColumnInfo ci = new ColumnInfo();
+            ci.type = spType;
+            switch (spType)
+            {
+                case "NUMBER":
+                case "CURRENCY":
+                    ci.sqlType = "decimal(28, " + ColumnInfo.strParamNumberOfDecimal + ")";
+                    ci.dotNetType = "DECIMAL";
+                    break;
+                case "INTEGER":
+                case "COUNTER":
+                    ci.sqlType = "bigint";
+                    ci.dotNetType = "LONG";
+                    break;
+                case "DATETIME":
+                    ci.sqlType = "datetime";
+                    ci.dotNetType = "DATETIME";
+                    break;
+                case "BOOLEAN":
+                    ci.sqlType = "bit";
+                    ci.dotNetType = "BOOLEAN";
+                    break;
+                default:
+                    ci.sqlType = "nvarchar(max)";
+                    ci.dotNetType = "STRING";
+                    break;
+            }
+            ci.strCreateColumn = "[" + ColumnInfo.strParamName + "] " + ci.sqlType + " " + ColumnInfo.strParamNullCondition;
+            return ci;
+        }
+
+        // SPNumberFormatTypes name -> number of decimals; "-1" for Automatic
+        public static string formatSPFieldNumberDecimalInfo(string displayFormat)
+        {
+            string[] formats = { "NoDecimal", "OneDecimal", "TwoDecimals", "ThreeDecimals", "FourDecimals", "FiveDecimals" };
+            return Array.IndexOf(formats, displayFormat).ToString();
+        }
+
+        // "id;#text" (lookups, people) gives the texts, ";#a;#b;#" (multiple choices) its entries
+        public static string formatSpecialFieldValue(string value)
+        {
+            if (value == null || value.IndexOf(";#") < 0) return value;
+            string[] parts = value.Split(new string[] { ";#" }, StringSplitOptions.None);
+            int id;
+            bool pairs = parts.Length % 2 == 0 && int.TryParse(parts[0], out id);
+            List<string> texts = new List<string>();
+            for (int i = 0; i < parts.Length; i++)
+            {
+                if (pairs ? i % 2 == 1 : parts[i] != "") texts.Add(parts[i]);
+            }
+            return String.Join("; ", texts.ToArray());
+        }
+
+        public static bool parseStringToBoolean(string value)
+        {
+            string v = value.Trim().ToUpper();
+            return v == "1" || v == "-1" || v == "TRUE" || v == "YES";
+        }
+
+        public static void manageReadOnlyFieldException(string columnName)
+        {
+            throw new ReadOnlyFieldException("The field '" + columnName + "' is read-only and can't be changed.");
+        }
+
+        public static void manageUnhandledFieldException(string columnName, string columnType)
+        {
+            throw new UnhandledFieldException("The field '" + columnName + "' of type " + columnType + " can't be written by this application.");
+        }
+        #endregion
+
+        #region Database
+        public static string getConnectionString()
+        {
+            DbConnectionStringBuilder builder = new DbConnectionStringBuilder();
+            builder.Add("Data Source", databaseParameters.ServerName);
+            builder.Add("Initial Catalog", databaseParameters.DatabaseName);
+            if (databaseParameters.UseWindowsAuthentication)
+            {
+                builder.Add("Integrated Security", "True");
+            }
+            else
+            {
+                builder.Add("User ID", databaseParameters.DatabaseUsername);
+                builder.Add("Password", databaseParameters.DatabasePassword);
+            }
+            return builder.ConnectionString;
+        }
+
+        public static string getEventsTableNameForDB()
+        {
+            return sessionPrefix + "Events";
+        }
+
+        // prefix + web address + "@:" + list + "#:" + view, all in upper case
+        public static string getTableNameForDB(TableInfo tableInfo)
+        {
+            return (sessionPrefix + tableInfo.ListUrl + "@:" + tableInfo.ListName + "#:" + tableInfo.ListView).ToUpper();
+        }
+
+        public static string getSubSiteUrlFromTableName(string tableName)
+        {
+            string rest = tableName.Substring(sessionPrefix.Length);
+            return rest.Substring(0, rest.IndexOf("@:"));
+        }
+
+        public static string getListNameFromTableName(string tableName)
+        {
+            string rest = tableName.Substring(tableName.IndexOf("@:") + 2);
+            return rest.Substring(0, rest.LastIndexOf("#:"));
+        }
+
+        private static void executeNonQuery(SqlConnection con, string cmdText)
+        {
+            new SqlCommand(cmdText, con).ExecuteNonQuery();
+        }
+
+        // drops the tables the last query made, the events table among them
+        public static void cleanDatabaseAboutThisSession()
+        {
+            SqlConnection con = new SqlConnection(getConnectionString());
+            try
+            {
+                con.Open();
+                foreach (string tableName in sessionTables.Keys.Concat(new string[] { getEventsTableNameForDB() }))
+                {
+                    executeNonQuery(con, "DROP TABLE IF EXISTS [" + tableName.Replace("]", "]]") + "]");
+                }
+                sessionTables.Clear();
+            }
+            finally
+            {
+                con.Close();
+            }
+        }
+
+        public static List<TableInfo> getDistinctTableInfo(List<TableInfo> tables)
+        {
+            return tables.GroupBy(t => getTableNameForDB(t)).Select(g => g.First()).ToList();
+        }
+
+        private static object toDbValue(object value, string dotNetType)
+        {
+            string text = Convert.ToString(value, CultureInfo.InvariantCulture);
+            if (String.IsNullOrEmpty(text)) return DBNull.Value;
+            switch (dotNetType)
+            {
+                case "DATETIME": return DateTime.Parse(text, CultureInfo.InvariantCulture);
+                case "BOOLEAN": return parseStringToBoolean(text);
+                case "DECIMAL": return decimal.Parse(text, NumberStyles.Float, CultureInfo.InvariantCulture);
+                case "LONG": return long.Parse(text, CultureInfo.InvariantCulture);
+                default: return text;
+            }
+        }
+
+        // copies each list (the columns of its view) into a table, and makes the events table
+        public static void createTablesDatabase(List<TableInfo> tables)
+        {
+            Impersonation imp = null;
+            SqlConnection con = new SqlConnection(getConnectionString());
+            try
+            {
+                if (sharepointAccess == SharepointAccess.ObjectModel && !useDefaultCredentials)
+                {
+                    imp = new Impersonation(username, domain, password);
+                }
+                con.Open();
+                executeNonQuery(con, "CREATE TABLE [" + getEventsTableNameForDB() + "] ([SpBySql_ID] int NULL, [SharePoint_ID] nvarchar(50) NULL, [TableName] nvarchar(450) NULL, [BaseType] nvarchar(10) NULL, [Action] nvarchar(20) NULL, [ColumnName] nvarchar(255) NULL)");
+
+                foreach (TableInfo tableInfo in tables)
+                {
+                    List<ColumnInfo> cols = OM_Common.getListOfColumnsFromList(tableInfo);
+                    DataTable dt = OM_Common.getItems(tableInfo);
+                    OM_Common.formatDataTableWithAllViewFields(ref dt, tableInfo, cols);
+
+                    List<ColumnInfo> tableCols = new List<ColumnInfo>();
+                    List<string> createCols = new List<string>();
+                    foreach (DataColumn dc in dt.Columns)
+                    {
+                        ColumnInfo col = cols.FirstOrDefault(c => c.name == dc.ColumnName);
+                        if (col == null) continue;
+                        tableCols.Add(col);
+                        createCols.Add(getColumnInfoBySPType(col.type.Trim().ToUpper()).strCreateColumn
+                            .Replace(ColumnInfo.strParamName, col.name.Replace("]", "]]"))
+                            .Replace(ColumnInfo.strParamNumberOfDecimal, col.numberOfDecimal < 0 ? "10" : col.numberOfDecimal.ToString())
+                            .Replace(ColumnInfo.strParamNullCondition, "NULL"));
+                    }
+
+                    string tableName = getTableNameForDB(tableInfo).Replace("]", "]]");
+                    executeNonQuery(con, "CREATE TABLE [" + tableName + "] ([SpBySql_ID] int IDENTITY(1,1) NOT NULL, " + String.Join(", ", createCols.ToArray()) + ")");
+                    sessionTables[getTableNameForDB(tableInfo)] = tableInfo;
+
+                    string insert = "INSERT INTO [" + tableName + "] (" + String.Join(", ", tableCols.Select(c => "[" + c.name.Replace("]", "]]") + "]").ToArray())
+                        + ") VALUES (" + String.Join(", ", tableCols.Select((c, i) => "@p" + i).ToArray()) + ")";
+                    foreach (DataRow dr in dt.Rows)
+                    {
+                        SqlCommand cmd = new SqlCommand(insert, con);
+                        for (int i = 0; i < tableCols.Count; i++)
+                        {
+                            cmd.Parameters.AddWithValue("@p" + i, toDbValue(dr[tableCols[i].name], tableCols[i].dotNetType));
+                        }
+                        cmd.ExecuteNonQuery();
+                    }
+                }
+            }
+            finally
+            {
+                con.Close();
+                if (imp != null) imp.Dispose();
+            }
+        }
+
+        // rewrites each list reference of the query into its table's name
+        public static string formatQuery(string query, List<TableInfo> tables)
+        {
+            string splitChars = Regex.Escape(new string(CHARARRAY_SPLIT_TABLESINQUERY)).Replace("]", @"\]");
+            List<string> tableNames = new List<string>();
+            foreach (TableInfo tableInfo in tables.OrderByDescending(t => t.CompleteListNameInQuery.Trim().Length))
+            {
+                string name = Regex.Escape(tableInfo.CompleteListNameInQuery.Trim());
+                // a placeholder, so that a later, shorter reference never matches inside a table name
+                string placeholder = "\u0001" + tableNames.Count + "\u0001";
+                tableNames.Add("[" + getTableNameForDB(tableInfo).Replace("]", "]]") + "]");
+                query = Regex.Replace(query, @"\[\s*" + name + @"\s*\]", placeholder, RegexOptions.IgnoreCase);
+                query = Regex.Replace(query, "(?<=^|[" + splitChars + "])" + name + "(?=$|[" + splitChars + "])", placeholder, RegexOptions.IgnoreCase);
+            }
+            return Regex.Replace(query, "\u0001(\\d+)\u0001", m => tableNames[int.Parse(m.Groups[1].Value)]);
+        }
+
+        // drops "--" and "/* */" comments, leaving string literals as they are
+        public static string getQueryWithOutComments(RichTextBoxPro txtQuery)
+        {
+            return Regex.Replace(txtQuery.Text, @"'(?:[^']|'')*'|--[^\r\n]*|/\*.*?\*/",
+                m => m.Value.StartsWith("'") ? m.Value : " ", RegexOptions.Singleline);
+        }
+
+        private static DataTable readTable(SqlConnection con, string tableName)
+        {
+            SqlDataAdapter sda = new SqlDataAdapter();
+            sda.SelectCommand = new SqlCommand("select * from [" + tableName.Replace("]", "]]") + "]", con);
+            DataSet ds = new DataSet();
+            sda.Fill(ds);
+            return ds.Tables[0];
+        }
+
+        private static void addEvent(SqlConnection con, object spBySqlId, object sharePointId, string tableName, string action, string columnName)
+        {
+            SqlCommand cmd = new SqlCommand("insert into [" + getEventsTableNameForDB() + "] (SpBySql_ID, SharePoint_ID, TableName, BaseType, Action, ColumnName) values (@SpBySql_ID, @SharePoint_ID, @TableName, @BaseType, @Action, @ColumnName)", con);
+            cmd.Parameters.AddWithValue("@SpBySql_ID", spBySqlId);
+            cmd.Parameters.AddWithValue("@SharePoint_ID", Convert.ToString(sharePointId));
+            cmd.Parameters.AddWithValue("@TableName", tableName);
+            cmd.Parameters.AddWithValue("@BaseType", sessionTables[tableName].IsDocLib ? "1" : "0");
+            cmd.Parameters.AddWithValue("@Action", action);
+            cmd.Parameters.AddWithValue("@ColumnName", columnName);
+            cmd.ExecuteNonQuery();
+        }
+
+        // records, one row per changed column, what a statement changed in the list tables
+        private static void recordEvents(SqlConnection con, Dictionary<string, DataTable> before)
+        {
+            foreach (KeyValuePair<string, DataTable> table in before)
+            {
+                Dictionary<string, DataRow> oldRows = table.Value.Rows.Cast<DataRow>().ToDictionary(r => r["SpBySql_ID"].ToString());
+                DataTable after = readTable(con, table.Key);
+                List<string> columns = after.Columns.Cast<DataColumn>().Select(c => c.ColumnName).Where(c => c.ToUpper() != "SPBYSQL_ID").ToList();
+                foreach (DataRow row in after.Rows)
+                {
+                    DataRow old;
+                    if (!oldRows.TryGetValue(row["SpBySql_ID"].ToString(), out old))
+                    {
+                        foreach (string column in columns) addEvent(con, row["SpBySql_ID"], row["ID"], table.Key, "inserted", column);
+                        continue;
+                    }
+                    oldRows.Remove(row["SpBySql_ID"].ToString());
+                    foreach (string column in columns.Where(c => !Equals(old[c], row[c])))
+                    {
+                        addEvent(con, row["SpBySql_ID"], old["ID"], table.Key, "updated", column);
+                    }
+                }
+                foreach (DataRow old in oldRows.Values)
+                {
+                    addEvent(con, old["SpBySql_ID"], old["ID"], table.Key, "deleted", "ID");
+                }
+            }
+        }
+
+        public static QueryResult executeQueryOnDatabase(string query, bool autoCommit)
+        {
+            QueryResult result = new QueryResult();
+            result.autoCommit = autoCommit;
+            SqlConnection con = new SqlConnection(getConnectionString());
+            try
+            {
+                con.Open();
+                Dictionary<string, DataTable> before = sessionTables.Keys.ToDictionary(t => t, t => readTable(con, t));
+                DataTable dt = new DataTable();
+                using (IDataReader reader = new SqlCommand(query, con).ExecuteReader())
+                {
+                    result.isNonQuery = reader.FieldCount == 0;
+                    if (!result.isNonQuery) dt.Load(reader);
+                    reader.Close();
+                    result.rowsAffected = result.isNonQuery ? Math.Max(reader.RecordsAffected, 0) : dt.Rows.Count;
+                }
+                if (result.isNonQuery)
+                {
+                    recordEvents(con, before);
+                }
+                else
+                {
+                    result.dataTable = dt;
+                }
+                result.succeeded = true;
+                result.feedBackMessage = "(" + result.rowsAffected + " row(s) affected)";
+            }
+            catch (Exception ex)
+            {
+                result.succeeded = false;
+                result.feedBackMessage = ex.Message;
+            }
+            finally
+            {
+                con.Close();
+            }
+            return result;
+        }
+        #endregion
+
+        #region Window helpers
+        public static void showAlert(string title, string message, bool isError, string detail, string stackTrace)
+        {
+            MessageBox.Show(String.IsNullOrEmpty(detail) ? message : message + "\r\n\r\n" + detail, title,
+                MessageBoxButtons.OK, isError ? MessageBoxIcon.Error : MessageBoxIcon.Information);
+        }
+
+        public static void setCommitEnabled(Button btnCommit)
+        {
+            btnCommit.Enabled = true;
+        }
+
+        public static void setCommitDisabled(Button btnCommit)
+        {
+            btnCommit.Enabled = false;
+        }
+
+        // the result as shown: ID first, the tables' own key left out
+        public static DataTable orderColumnsPositionAndFormatColumnsName(DataTable dataTable)
+        {
+            if (dataTable == null) return null;
+            foreach (DataColumn dc in dataTable.Columns.Cast<DataColumn>().Where(c => c.ColumnName.ToUpper().StartsWith("SPBYSQL_ID")).ToList())
+            {
+                dataTable.Columns.Remove(dc);
+            }
+            if (dataTable.Columns.Contains("ID")) dataTable.Columns["ID"].SetOrdinal(0);
+            return dataTable;
+        }
+        #endregion
     }
 }

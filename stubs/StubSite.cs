@@ -29,7 +29,7 @@ namespace SharePointStub
             string path = Environment.GetEnvironmentVariable("SPBYSQL_SITE");
             if (String.IsNullOrEmpty(path))
             {
-                path = Path.Combine(Path.GetDirectoryName(typeof(StubSite).Assembly.Location), "stubs", "site.xml");
+                path = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "stubs", "site.xml");
             }
             root = XElement.Load(path);
         }
