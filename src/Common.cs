@@ -5,10 +5,12 @@ using System.Data.Common;
 using System.Data.SqlClient;
 using System.Drawing;
 using System.Globalization;
+using System.IO;
 using System.IO.IsolatedStorage;
 using System.Linq;
 using System.Text.RegularExpressions;
 using System.Windows.Forms;
+using ClosedXML.Excel;
 
 namespace SharePointBySql
 {
@@ -68,6 +70,261 @@ namespace SharePointBySql
         public static char[] CHARARRAY_SPLIT_TABLESINQUERY = new char[] { ' ', '\t', '\r', '\n', ',', ';', '(', ')', '=', '<', '>', '!', '+', '*', '.' };
         // the second pass finds bracketed names, spaces included
         public static char[] CHARARRAY_SPECIALCHARS_SPLIT_TABLESINQUERY = new char[] { '[', ']' };
+
+        // finds the lists that the query names, among the site's lists (AllTableInfo, and their
+        // web address + title in AllTableName)
+        public static List<TableInfo> getTablesInQuery(string query, List<TableInfo> AllTableInfo, List<string> AllTableName)
+        {
+            List<TableInfo> retVal = new List<TableInfo>();
+
+            // First pass: the query is split on CHARARRAY_SPLIT_TABLESINQUERY. Each token is
+            // tried as a list reference in the form "web@:list#:view". For example,
+            // "SUB1@:TASKS#:MY VIEW" gives ListUrl = website + "SUB1/", ListName "TASKS" and
+            // ListView "MY VIEW".
+            string[] querySplitted = query.Trim().ToUpper().Split(Common.CHARARRAY_SPLIT_TABLESINQUERY);
+
+            foreach (string tableOnlyStr in querySplitted)
+            {
+                TableInfo tableInfo = new TableInfo();
+
+                string listUrl = "";
+                string listName = "";
+                string queryView = "";
+
+                tableInfo.CompleteListNameInQuery = tableOnlyStr;
+
+                if (tableOnlyStr.IndexOf("@:") > -1)
+                {
+                    string[] listNameSepByUrl = tableOnlyStr.Split(new string[] { "@:" }, StringSplitOptions.None);
+                    // Segments after the first "@:" are joined again with "@:", so only the
+                    // first "@:" separates the web from the rest.
+                    for (int listNameSepByUrlK = 1; listNameSepByUrlK < listNameSepByUrl.Length; listNameSepByUrlK++)
+                    {
+                        if (listUrl.Trim() == "")
+                        {
+                            listUrl += listNameSepByUrl[listNameSepByUrlK].Trim();
+                        }
+                        else
+                        {
+                            listUrl += "@:" + listNameSepByUrl[listNameSepByUrlK].Trim();
+                        }
+                    }
+
+                    if (listUrl.IndexOf("#:") > -1)
+                    {
+                        string[] listNameSplittedByUsedView = listUrl.Split(new string[] { "#:" }, StringSplitOptions.None);
+                        listName = listNameSplittedByUsedView[0].Trim();
+                        // The same rule applies to "#:". Only the first "#:" separates the
+                        // list from the view, and a missing view means the default view.
+                        for (int viewKey = 1; viewKey < listNameSplittedByUsedView.Length; viewKey++)
+                        {
+                            if (queryView.Trim() == "")
+                            {
+                                queryView += listNameSplittedByUsedView[viewKey].Trim();
+                            }
+                            else
+                            {
+                                queryView += "#:" + listNameSplittedByUsedView[viewKey].Trim();
+                            }
+                        }
+                    }
+                    else
+                    {
+                        listName = listUrl.Trim();
+                        queryView = "|@|Default_View|@|";
+                    }
+
+                    tableInfo.ListName = listName;
+                    tableInfo.ListView = queryView;
+
+                    if (listNameSepByUrl[0].Trim() != "")
+                    {
+                        string webPathName = listNameSepByUrl[0].Trim();
+                        // A leading "/" is dropped and a trailing "/" is ensured, so "/SUB1"
+                        // and "SUB1" both become "SUB1/". Appending to Common.website then
+                        // gives the same key form that GetAllSubSitesUrl produces.
+                        if (webPathName.Substring(0, 1) == "/")
+                        {
+                            webPathName = webPathName.Substring(1);
+                        }
+                        if (webPathName.Substring(webPathName.Length - 1, 1) != "/")
+                        {
+                            webPathName += "/";
+                        }
+                        tableInfo.ListUrl = (Common.website + webPathName).ToUpper();
+                    }
+                    else
+                    {
+                        tableInfo.ListUrl = Common.website.ToUpper();
+                    }
+                }
+                else
+                {
+                    listUrl = tableOnlyStr;
+                    if (listUrl.IndexOf("#:") > -1)
+                    {
+                        string[] listNameSplittedByUsedView = listUrl.Split(new string[] { "#:" }, StringSplitOptions.None);
+                        listName = listNameSplittedByUsedView[0].Trim();
+                        for (int viewKey = 1; viewKey < listNameSplittedByUsedView.Length; viewKey++)
+                        {
+                            if (queryView.Trim() == "")
+                            {
+                                queryView += listNameSplittedByUsedView[viewKey].Trim();
+                            }
+                            else
+                            {
+                                queryView += "#:" + listNameSplittedByUsedView[viewKey].Trim();
+                            }
+                        }
+                    }
+                    else
+                    {
+                        listName = listUrl.Trim();
+                        queryView = "|@|Default_View|@|";
+                    }
+
+                    tableInfo.ListName = listName;
+                    tableInfo.ListView = queryView;
+
+                    tableInfo.ListUrl = Common.website.ToUpper();
+                }
+
+                string tmpStr = (tableInfo.ListUrl.Trim() + tableInfo.ListName.Trim()).ToUpper();
+
+                if (AllTableName.Contains(tmpStr))
+                {
+                    foreach (TableInfo tInfo in AllTableInfo)
+                    {
+                        if ((tInfo.ListUrl.Trim() + tInfo.ListName.Trim()).ToUpper() == tmpStr)
+                        {
+                            tableInfo.IsDocLib = tInfo.IsDocLib;
+                            break;
+                        }
+                    }
+                    retVal.Add(tableInfo);
+                }
+            }
+
+            // Second pass, using the special-character splitters and the same parsing. A table
+            // found by both passes is added twice.
+            querySplitted = query.Trim().ToUpper().Split(Common.CHARARRAY_SPECIALCHARS_SPLIT_TABLESINQUERY);
+
+            foreach (string tableOnlyStr2 in querySplitted)
+            {
+                TableInfo tableInfo = new TableInfo();
+
+                string listUrl = "";
+                string listName = "";
+                string queryView = "";
+
+                tableInfo.CompleteListNameInQuery = tableOnlyStr2;
+
+                if (tableOnlyStr2.IndexOf("@:") > -1)
+                {
+                    string[] listNameSepByUrl = tableOnlyStr2.Split(new string[] { "@:" }, StringSplitOptions.None);
+                    for (int listNameSepByUrlK = 1; listNameSepByUrlK < listNameSepByUrl.Length; listNameSepByUrlK++)
+                    {
+                        if (listUrl.Trim() == "")
+                        {
+                            listUrl += listNameSepByUrl[listNameSepByUrlK].Trim();
+                        }
+                        else
+                        {
+                            listUrl += "@:" + listNameSepByUrl[listNameSepByUrlK].Trim();
+                        }
+                    }
+                    if (listUrl.IndexOf("#:") > -1)
+                    {
+                        string[] listNameSplittedByUsedView = listUrl.Split(new string[] { "#:" }, StringSplitOptions.None);
+                        listName = listNameSplittedByUsedView[0].Trim();
+                        for (int viewKey = 1; viewKey < listNameSplittedByUsedView.Length; viewKey++)
+                        {
+                            if (queryView.Trim() == "")
+                            {
+                                queryView += listNameSplittedByUsedView[viewKey].Trim();
+                            }
+                            else
+                            {
+                                queryView += "#:" + listNameSplittedByUsedView[viewKey].Trim();
+                            }
+                        }
+                    }
+                    else
+                    {
+                        listName = listUrl.Trim();
+                        queryView = "|@|Default_View|@|";
+                    }
+
+                    tableInfo.ListName = listName;
+                    tableInfo.ListView = queryView;
+
+                    if (listNameSepByUrl[0].Trim() != "")
+                    {
+                        string webPathName = listNameSepByUrl[0].Trim();
+                        if (webPathName.Substring(0, 1) == "/")
+                        {
+                            webPathName = webPathName.Substring(1);
+                        }
+                        if (webPathName.Substring(webPathName.Length - 1, 1) != "/")
+                        {
+                            webPathName += "/";
+                        }
+                        tableInfo.ListUrl = (Common.website + webPathName).ToUpper();
+                    }
+                    else
+                    {
+                        tableInfo.ListUrl = Common.website.ToUpper();
+                    }
+                }
+                else
+                {
+                    listUrl = tableOnlyStr2;
+                    if (listUrl.IndexOf("#:") > -1)
+                    {
+                        string[] listNameSplittedByUsedView = listUrl.Split(new string[] { "#:" }, StringSplitOptions.None);
+                        listName = listNameSplittedByUsedView[0].Trim();
+                        for (int viewKey = 1; viewKey < listNameSplittedByUsedView.Length; viewKey++)
+                        {
+                            if (queryView.Trim() == "")
+                            {
+                                queryView += listNameSplittedByUsedView[viewKey].Trim();
+                            }
+                            else
+                            {
+                                queryView += "#:" + listNameSplittedByUsedView[viewKey].Trim();
+                            }
+                        }
+                    }
+                    else
+                    {
+                        listName = listUrl.Trim();
+                        queryView = "|@|Default_View|@|";
+                    }
+
+                    tableInfo.ListName = listName;
+                    tableInfo.ListView = queryView;
+
+                    tableInfo.ListUrl = Common.website.ToUpper();
+                }
+
+                string tmpStr = (tableInfo.ListUrl.Trim() + tableInfo.ListName.Trim()).ToUpper();
+
+                if (AllTableName.Contains(tmpStr))
+                {
+                    foreach (TableInfo tInfo in AllTableInfo)
+                    {
+                        if ((tInfo.ListUrl.Trim() + tInfo.ListName.Trim()).ToUpper() == tmpStr)
+                        {
+                            tableInfo.IsDocLib = tInfo.IsDocLib;
+                            break;
+                        }
+                    }
+                    retVal.Add(tableInfo);
+                }
+            }
+
+            return retVal;
+        }
 
         public static ColumnInfo getColumnInfoBySPType(string spType)
         {
@@ -241,9 +498,19 @@ namespace SharePointBySql
 
                 foreach (TableInfo tableInfo in tables)
                 {
-                    List<ColumnInfo> cols = OM_Common.getListOfColumnsFromList(tableInfo);
-                    DataTable dt = OM_Common.getItems(tableInfo);
-                    OM_Common.formatDataTableWithAllViewFields(ref dt, tableInfo, cols);
+                    List<ColumnInfo> cols;
+                    DataTable dt;
+                    if (sharepointAccess == SharepointAccess.WebService)
+                    {
+                        cols = WS_Common.getListOfColumnsFromList(tableInfo);
+                        dt = WS_Common.getItems(tableInfo, cols);
+                    }
+                    else
+                    {
+                        cols = OM_Common.getListOfColumnsFromList(tableInfo);
+                        dt = OM_Common.getItems(tableInfo);
+                        OM_Common.formatDataTableWithAllViewFields(ref dt, tableInfo, cols);
+                    }
 
                     List<ColumnInfo> tableCols = new List<ColumnInfo>();
                     List<string> createCols = new List<string>();
@@ -418,12 +685,99 @@ namespace SharePointBySql
         public static DataTable orderColumnsPositionAndFormatColumnsName(DataTable dataTable)
         {
             if (dataTable == null) return null;
+            dataTable.PrimaryKey = new DataColumn[0];
             foreach (DataColumn dc in dataTable.Columns.Cast<DataColumn>().Where(c => c.ColumnName.ToUpper().StartsWith("SPBYSQL_ID")).ToList())
             {
                 dataTable.Columns.Remove(dc);
             }
             if (dataTable.Columns.Contains("ID")) dataTable.Columns["ID"].SetOrdinal(0);
             return dataTable;
+        }
+
+        // the grid's bound table, or the rows added to it by hand
+        public static DataSet getDataSetFromDataGridView(DataGridView dataGridView)
+        {
+            DataSet ds = new DataSet();
+            DataTable bound = dataGridView.DataSource as DataTable;
+            if (bound != null)
+            {
+                ds.Tables.Add(bound.Copy());
+                return ds;
+            }
+            DataTable dt = new DataTable("Results");
+            foreach (DataGridViewColumn column in dataGridView.Columns)
+            {
+                dt.Columns.Add(column.Name);
+            }
+            foreach (DataGridViewRow row in dataGridView.Rows)
+            {
+                if (!row.IsNewRow) dt.Rows.Add(row.Cells.Cast<DataGridViewCell>().Select(c => c.Value).ToArray());
+            }
+            ds.Tables.Add(dt);
+            return ds;
+        }
+
+        // asks where to save, as a desktop program does; null when the person cancels
+        private static string askFileName(string filter)
+        {
+            using (SaveFileDialog dialog = new SaveFileDialog())
+            {
+                dialog.Filter = filter;
+                return dialog.ShowDialog() == DialogResult.OK ? dialog.FileName : null;
+            }
+        }
+
+        public static void exportToExcel(DataSet dataSet)
+        {
+            string fileName = askFileName("Excel workbook (*.xlsx)|*.xlsx");
+            if (fileName != null) exportToExcel(dataSet, fileName);
+        }
+
+        // one worksheet a table
+        public static void exportToExcel(DataSet dataSet, string fileName)
+        {
+            using (XLWorkbook workbook = new XLWorkbook())
+            {
+                foreach (DataTable dt in dataSet.Tables)
+                {
+                    workbook.Worksheets.Add(dt);
+                }
+                workbook.SaveAs(fileName);
+            }
+        }
+
+        public static void exportToXml(DataSet dataSet)
+        {
+            string fileName = askFileName("XML file (*.xml)|*.xml");
+            if (fileName != null) exportToXml(dataSet, fileName);
+        }
+
+        public static void exportToXml(DataSet dataSet, string fileName)
+        {
+            dataSet.WriteXml(fileName, XmlWriteMode.WriteSchema);
+        }
+
+        public static void exportToCsv(DataTable dataTable)
+        {
+            string fileName = askFileName("CSV file (*.csv)|*.csv");
+            if (fileName != null) exportToCsv(dataTable, fileName);
+        }
+
+        // a header line of column names, then a line a row; values holding a comma, a quote or a line break are quoted
+        public static void exportToCsv(DataTable dataTable, string fileName)
+        {
+            Func<object, string> field = value =>
+            {
+                string text = Convert.ToString(value, CultureInfo.InvariantCulture);
+                return text.IndexOfAny(new char[] { ',', '"', '\r', '\n' }) < 0 ? text : "\"" + text.Replace("\"", "\"\"") + "\"";
+            };
+            List<string> lines = new List<string>();
+            lines.Add(String.Join(",", dataTable.Columns.Cast<DataColumn>().Select(c => field(c.ColumnName)).ToArray()));
+            foreach (DataRow row in dataTable.Rows)
+            {
+                lines.Add(String.Join(",", row.ItemArray.Select(field).ToArray()));
+            }
+            File.WriteAllLines(fileName, lines.ToArray());
         }
         #endregion
     }

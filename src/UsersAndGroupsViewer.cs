@@ -60,7 +60,7 @@ namespace SharePointBySql
             List<string> listaGroups = new List<string>();
 
             // The same access mode picks the data source here and in refreshResults.
-            if (Common.sharepointAccess == Common.SHAREPOINT_ACCESS_TYPE.WEBSERVICES)
+            if (Common.sharepointAccess == Common.SharepointAccess.WebService)
             {
                 listaGroups = WS_Common.getGroups();
             }
@@ -242,7 +242,7 @@ namespace SharePointBySql
                     Common.showAlert("SharePointBySql", "Select group!", false, String.Empty, String.Empty); return;
                 }
 
-                if (Common.sharepointAccess == Common.SHAREPOINT_ACCESS_TYPE.WEBSERVICES)
+                if (Common.sharepointAccess == Common.SharepointAccess.WebService)
                 {
                     // Web services return XML and the object model returns a DataTable; each goes
                     // to its matching overload.
@@ -262,7 +262,7 @@ namespace SharePointBySql
                     Common.showAlert("SharePointBySql", "Insert user!", false, String.Empty, String.Empty); return;
                 }
 
-                if (Common.sharepointAccess == Common.SHAREPOINT_ACCESS_TYPE.WEBSERVICES)
+                if (Common.sharepointAccess == Common.SharepointAccess.WebService)
                 {
                     xmlNode = WS_Common.getGroupsOfUser(txtUser.Text.Trim()); 
                     tblResults_DataBind_Groups(xmlNode);

@@ -21,9 +21,8 @@ namespace SharePointBySql.Tests
             Directory.CreateDirectory(data);
             Environment.SetEnvironmentVariable("SPBYSQL_DATA", data);
             StubSite.Load();
-            Common.sharepointAccess = access;
+            UseMode(access);
             Common.website = "http://portal.example/";
-            Common.useDefaultCredentials = access == Common.SharepointAccess.ObjectModel;
             Common.username = "admin";
             Common.domain = "PORTAL";
             Common.password = "secret";
@@ -31,10 +30,19 @@ namespace SharePointBySql.Tests
             Common.databaseParameters = new DatabaseParameters { ServerName = "localhost", DatabaseName = "SpBySqlTests", UseWindowsAuthentication = true };
         }
 
+        // the object model runs here with default credentials only (impersonation is Windows-only);
+        // the web services get explicit ones
+        public static void UseMode(Common.SharepointAccess access)
+        {
+            Common.sharepointAccess = access;
+            Common.useDefaultCredentials = access == Common.SharepointAccess.ObjectModel;
+        }
+
         // the calls QueryExecuter.executeQuery makes, in its order
         public static QueryResult Run(string query)
         {
-            List<TableInfo> tables = OM_Common.getTablesInQuery(query);
+            List<TableInfo> tables = Common.sharepointAccess == Common.SharepointAccess.WebService
+                ? WS_Common.getTablesInQuery(query) : OM_Common.getTablesInQuery(query);
             Common.cleanDatabaseAboutThisSession();
             Common.createTablesDatabase(Common.getDistinctTableInfo(tables));
             RichTextBoxPro editor = new RichTextBoxPro();
@@ -51,7 +59,14 @@ namespace SharePointBySql.Tests
 
         public static bool Commit()
         {
-            return OM_Common.upgradeSharepointLists();
+            return Common.sharepointAccess == Common.SharepointAccess.WebService
+                ? WS_Common.upgradeSharepointLists() : OM_Common.upgradeSharepointLists();
+        }
+
+        // each node's Name, Text and image, depth first
+        public static string[] Flatten(TreeNodeCollection nodes)
+        {
+            return nodes.Cast<TreeNode>().SelectMany(n => new[] { n.Name + "|" + n.Text + "|" + n.ImageKey }.Concat(Flatten(n.Nodes))).ToArray();
         }
 
         public static string[] Column(DataTable dt, string column)
