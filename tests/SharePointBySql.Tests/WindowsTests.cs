@@ -81,6 +81,34 @@ namespace SharePointBySql.Tests
             return (T)form.Controls.Find(name, true).Single();
         }
 
+        private static void Pump(Func<bool> done)
+        {
+            DateTime end = DateTime.Now.AddSeconds(10);
+            while (!done() && DateTime.Now < end)
+            {
+                Application.DoEvents();
+                System.Threading.Thread.Sleep(20);
+            }
+        }
+
+        [Fact]
+        public void MainWindowRunsTheQueryTypedInItsEditor()
+        {
+            TestSite.UseMode(Common.SharepointAccess.ObjectModel);
+            MainForm main = new MainForm();
+            // the connection dialog that opens with the window is cancelled: the site opened above stays
+            bool shown = false;
+            main.Shown += (s, e) => shown = true;
+            Assert.Equal(new[] { "Connect to SharePoint" }, TestSite.ClosingAlerts(() => { main.Show(); Pump(() => shown); }));
+            Find<RichTextBoxPro>(main, "txtQuery").Text = "SELECT * FROM [Open Issues]";
+            Find<Button>(main, "btnExecute").PerformClick();
+            Label rows = Find<Label>(main, "lblNumberOfRows");
+            Pump(() => rows.Text == "2 rows");
+            Assert.Equal("2 rows", rows.Text);
+            Assert.Equal("Printer jams", Find<DataGridView>(main, "tblResults").Rows[0].Cells["Title"].Value);
+            main.Close();
+        }
+
         [Fact]
         public void UsersAndGroupsViewerListsUsersAndGroups()
         {
