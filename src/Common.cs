@@ -525,9 +525,10 @@ namespace SharePointBySql
                             .Replace(ColumnInfo.strParamNullCondition, "NULL"));
                     }
 
-                    string tableName = getTableNameForDB(tableInfo).Replace("]", "]]");
+                    string tableKey = getTableNameForDB(tableInfo);
+                    string tableName = tableKey.Replace("]", "]]");
                     executeNonQuery(con, "CREATE TABLE [" + tableName + "] ([SpBySql_ID] int IDENTITY(1,1) NOT NULL, " + String.Join(", ", createCols.ToArray()) + ")");
-                    sessionTables[getTableNameForDB(tableInfo)] = tableInfo;
+                    sessionTables[tableKey] = tableInfo;
 
                     string insert = "INSERT INTO [" + tableName + "] (" + String.Join(", ", tableCols.Select(c => "[" + c.name.Replace("]", "]]") + "]").ToArray())
                         + ") VALUES (" + String.Join(", ", tableCols.Select((c, i) => "@p" + i).ToArray()) + ")";

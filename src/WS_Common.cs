@@ -246,12 +246,19 @@ namespace SharePointBySql
                 sda.SelectCommand = new SqlCommand("select SpBySql_ID, SharePoint_ID, TableName, BaseType, Action from [" + Common.getEventsTableNameForDB() + "] group by SpBySql_ID, SharePoint_ID, TableName, BaseType, Action", sqlCon);
                 DataSet dset = new DataSet();
                 sda.Fill(dset);
+                // the fields of each list, read once for all its events
+                Dictionary<string, List<ColumnInfo>> listColumns = new Dictionary<string, List<ColumnInfo>>();
                 foreach (DataRow dtEvent in dset.Tables[0].Rows)
                 {
                     TableInfo tableInfo = new TableInfo();
                     tableInfo.ListUrl = Common.getSubSiteUrlFromTableName(dtEvent["TableName"].ToString());
                     tableInfo.ListName = Common.getListNameFromTableName(dtEvent["TableName"].ToString());
-                    List<ColumnInfo> cols = getListOfColumnsFromList(tableInfo);
+                    List<ColumnInfo> cols;
+                    if (!listColumns.TryGetValue(dtEvent["TableName"].ToString(), out cols))
+                    {
+                        cols = getListOfColumnsFromList(tableInfo);
+                        listColumns[dtEvent["TableName"].ToString()] = cols;
+                    }
 
                     XmlDocument doc = new XmlDocument();
                     XmlElement batch = doc.CreateElement("Batch");
