@@ -457,6 +457,10 @@ namespace SharePointBySql
                 }
                 sessionTables.Clear();
             }
+            catch (Exception ex)
+            {
+                showAlert("SharePointBySql", "Error occurred.", true, ex.Message, ex.StackTrace);
+            }
             finally
             {
                 con.Close();
@@ -496,6 +500,8 @@ namespace SharePointBySql
                 con.Open();
                 executeNonQuery(con, "CREATE TABLE [" + getEventsTableNameForDB() + "] ([SpBySql_ID] int NULL, [SharePoint_ID] nvarchar(50) NULL, [TableName] nvarchar(450) NULL, [BaseType] nvarchar(10) NULL, [Action] nvarchar(20) NULL, [ColumnName] nvarchar(255) NULL)");
 
+                // a commit finds an event's row by SpBySql_ID alone, so the tables number their rows apart
+                int seed = 1;
                 foreach (TableInfo tableInfo in tables)
                 {
                     List<ColumnInfo> cols;
@@ -527,7 +533,8 @@ namespace SharePointBySql
 
                     string tableKey = getTableNameForDB(tableInfo);
                     string tableName = tableKey.Replace("]", "]]");
-                    executeNonQuery(con, "CREATE TABLE [" + tableName + "] ([SpBySql_ID] int IDENTITY(1,1) NOT NULL, " + String.Join(", ", createCols.ToArray()) + ")");
+                    executeNonQuery(con, "CREATE TABLE [" + tableName + "] ([SpBySql_ID] int IDENTITY(" + seed + ",1) NOT NULL, " + String.Join(", ", createCols.ToArray()) + ")");
+                    seed += dt.Rows.Count + 1000000;
                     sessionTables[tableKey] = tableInfo;
 
                     string insert = "INSERT INTO [" + tableName + "] (" + String.Join(", ", tableCols.Select(c => "[" + c.name.Replace("]", "]]") + "]").ToArray())
@@ -543,6 +550,10 @@ namespace SharePointBySql
                     }
                 }
             }
+            catch (Exception ex)
+            {
+                showAlert("SharePointBySql", "Error occurred.", true, ex.Message, ex.StackTrace);
+            }
             finally
             {
                 con.Close();
@@ -550,7 +561,7 @@ namespace SharePointBySql
             }
         }
 
-        // rewrites each list reference of the query into its table's name
+        // rewrites each list reference of the query into its table's name, leaving string literals as they are
         public static string formatQuery(string query, List<TableInfo> tables)
         {
             string splitChars = Regex.Escape(new string(CHARARRAY_SPLIT_TABLESINQUERY)).Replace("]", @"\]");
@@ -561,8 +572,8 @@ namespace SharePointBySql
                 // a placeholder, so that a later, shorter reference never matches inside a table name
                 string placeholder = "\u0001" + tableNames.Count + "\u0001";
                 tableNames.Add("[" + getTableNameForDB(tableInfo).Replace("]", "]]") + "]");
-                query = Regex.Replace(query, @"\[\s*" + name + @"\s*\]", placeholder, RegexOptions.IgnoreCase);
-                query = Regex.Replace(query, "(?<=^|[" + splitChars + "])" + name + "(?=$|[" + splitChars + "])", placeholder, RegexOptions.IgnoreCase);
+                query = Regex.Replace(query, @"'(?:[^']|'')*'|\[\s*" + name + @"\s*\]", m => m.Value.StartsWith("'") ? m.Value : placeholder, RegexOptions.IgnoreCase);
+                query = Regex.Replace(query, "'(?:[^']|'')*'|(?<=^|[" + splitChars + "])" + name + "(?=$|[" + splitChars + "])", m => m.Value.StartsWith("'") ? m.Value : placeholder, RegexOptions.IgnoreCase);
             }
             return Regex.Replace(query, "\u0001(\\d+)\u0001", m => tableNames[int.Parse(m.Groups[1].Value)]);
         }
@@ -686,7 +697,7 @@ namespace SharePointBySql
         public static DataTable orderColumnsPositionAndFormatColumnsName(DataTable dataTable)
         {
             if (dataTable == null) return null;
-            dataTable.PrimaryKey = new DataColumn[0];
+            dataTable.Constraints.Clear();
             foreach (DataColumn dc in dataTable.Columns.Cast<DataColumn>().Where(c => c.ColumnName.ToUpper().StartsWith("SPBYSQL_ID")).ToList())
             {
                 dataTable.Columns.Remove(dc);

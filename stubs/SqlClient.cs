@@ -3,7 +3,8 @@
 // SQLite through Mono.Data.Sqlite. The connection string's Data Source and Initial Catalog pick a
 // database file in the folder that the environment variable SPBYSQL_DATA names (default: the
 // system temp folder). Only the T-SQL spellings SQLite lacks are rewritten: nvarchar(max) and
-// int IDENTITY(1,1) (an auto-numbered key). Errors reach the caller as SQLite's exceptions.
+// int IDENTITY(seed,1) (an auto-numbered key starting at seed; SQLite steps by 1 only). Errors
+// reach the caller as SQLite's exceptions.
 using System;
 using System.Collections.Generic;
 using System.Data;
@@ -74,7 +75,7 @@ namespace System.Data.SqlClient
         internal SqliteCommand ToSqlite()
         {
             string text = Regex.Replace(CommandText, @"nvarchar\s*\(\s*max\s*\)", "nvarchar", RegexOptions.IgnoreCase);
-            text = Regex.Replace(text, @"\bint\s+IDENTITY\s*\(\s*1\s*,\s*1\s*\)", "INTEGER PRIMARY KEY AUTOINCREMENT", RegexOptions.IgnoreCase);
+            text = Regex.Replace(text, @"\bint\s+IDENTITY\s*\(\s*\d+\s*,\s*1\s*\)", "INTEGER PRIMARY KEY AUTOINCREMENT", RegexOptions.IgnoreCase);
             SqliteCommand command = new SqliteCommand(text, Connection.connection);
             foreach (KeyValuePair<string, object> value in Parameters.values)
             {
@@ -85,7 +86,18 @@ namespace System.Data.SqlClient
 
         public int ExecuteNonQuery()
         {
-            using (SqliteCommand command = ToSqlite()) return command.ExecuteNonQuery();
+            int rows;
+            using (SqliteCommand command = ToSqlite()) rows = command.ExecuteNonQuery();
+            // the first number SQLite gives a new table's key is the one after its sqlite_sequence entry
+            Match identity = Regex.Match(CommandText, @"^\s*CREATE\s+TABLE\s+\[((?:[^\]]|\]\])+)\].*\bIDENTITY\s*\(\s*(\d+)", RegexOptions.IgnoreCase | RegexOptions.Singleline);
+            if (identity.Success)
+            {
+                SqlCommand sequence = new SqlCommand("INSERT INTO sqlite_sequence (name, seq) VALUES (@name, @seq)", Connection);
+                sequence.Parameters.AddWithValue("@name", identity.Groups[1].Value.Replace("]]", "]"));
+                sequence.Parameters.AddWithValue("@seq", long.Parse(identity.Groups[2].Value) - 1);
+                sequence.ExecuteNonQuery();
+            }
+            return rows;
         }
 
         public DbDataReader ExecuteReader() { return ToSqlite().ExecuteReader(); }

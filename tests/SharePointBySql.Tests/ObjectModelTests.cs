@@ -58,6 +58,14 @@ namespace SharePointBySql.Tests
         }
 
         [Fact]
+        public void ListNamesInsideStringsAreLeftAsTyped()
+        {
+            Assert.True(TestSite.Run("INSERT INTO Tasks (Title, Estimate) VALUES ('Review Tasks list', 1.5)").succeeded);
+            Assert.True(TestSite.Commit());
+            Assert.Equal("Review Tasks list", TestSite.Select("SELECT Title FROM Tasks WHERE ID = 4").Rows[0][0]);
+        }
+
+        [Fact]
         public void CommitRefusesDocumentLibraryInsertsAndReadOnlyOrUnhandledFields()
         {
             string[,] refusals = {
@@ -73,6 +81,18 @@ namespace SharePointBySql.Tests
             }
             Assert.Equal(new[] { "1", "2" }, TestSite.Column(TestSite.Select("SELECT ID FROM [Shared Documents]"), "ID"));
             Assert.Equal("plan.docx", TestSite.Select("SELECT Name FROM [Shared Documents] WHERE ID = 1").Rows[0][0]);
+        }
+
+        [Fact]
+        public void AViewOrADatabaseThatCantBeReadIsReported()
+        {
+            QueryResult result = null;
+            Assert.Contains("view", TestSite.ClosingAlerts(() => result = TestSite.Run("SELECT * FROM [Tasks#:No such view]")).Single());
+            Assert.False(result.succeeded);
+
+            Environment.SetEnvironmentVariable("SPBYSQL_DATA", "/nonexistent/spbysql");
+            Assert.Equal(2, TestSite.ClosingAlerts(() => result = TestSite.Run("SELECT * FROM Tasks")).Count);
+            Assert.False(result.succeeded);
         }
 
         [Fact]

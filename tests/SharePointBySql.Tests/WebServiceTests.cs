@@ -48,6 +48,15 @@ namespace SharePointBySql.Tests
         }
 
         [Fact]
+        public void OneQueryChangingTwoListsIsCommitted()
+        {
+            Assert.True(TestSite.Run("UPDATE Tasks SET Status = 'Waiting' WHERE ID = 1; UPDATE [Open Issues] SET Priority = 'Low' WHERE ID = 1").succeeded);
+            Assert.Empty(TestSite.ClosingAlerts(() => Assert.True(TestSite.Commit())));
+            Assert.Equal("Waiting", TestSite.Select("SELECT Status FROM Tasks WHERE ID = 1").Rows[0][0]);
+            Assert.Equal("Low", TestSite.Select("SELECT Priority FROM [Open Issues] WHERE ID = 1").Rows[0][0]);
+        }
+
+        [Fact]
         public void CommitRefusalsAndServiceErrors()
         {
             Assert.True(TestSite.Run("INSERT INTO [Shared Documents] (Title) VALUES ('Minutes')").succeeded);

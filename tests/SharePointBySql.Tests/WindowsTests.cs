@@ -61,6 +61,15 @@ namespace SharePointBySql.Tests
         }
 
         [Fact]
+        public void QueryExecuterShowsAJoinWithoutTheTablesKeys()
+        {
+            ExecuterControls c = new ExecuterControls();
+            c.Execute("SELECT * FROM Tasks a JOIN [Open Issues] b ON b.Task = a.ID");
+            Assert.Equal("2 rows", c.lblNumberOfRows.Text);
+            Assert.DoesNotContain(c.tblResults.Columns.Cast<DataGridViewColumn>(), col => col.Name.ToUpper().StartsWith("SPBYSQL_ID"));
+        }
+
+        [Fact]
         public void QueryExecuterLeavesChangesUncommittedAndShowsErrors()
         {
             ExecuterControls c = new ExecuterControls();
