@@ -173,24 +173,29 @@ namespace SharePointBySql
                 throw new ArgumentException("The view '" + tableInfo.ListView + "' of the list '" + tableInfo.ListName + "' does not exist.");
             }
             string viewId = view.GetAttribute("Name");
-            List<string> fieldNames = getElements(views.GetView(tableInfo.ListName, viewId), "FieldRef").Select(f => f.GetAttribute("Name")).ToList();
+            // only the FieldRefs the view shows: those of its Query (OrderBy, Where) are left out
+            List<string> fieldNames = getElements(views.GetView(tableInfo.ListName, viewId), "ViewFields").SelectMany(v => getElements(v, "FieldRef")).Select(f => f.GetAttribute("Name")).ToList();
             fieldNames.Add("ID");
 
             DataTable dt = new DataTable();
-            List<ColumnInfo> viewCols = new List<ColumnInfo>();
+            // the view's field that each column's value is read from
+            List<string> viewFields = new List<string>();
             foreach (string fieldName in fieldNames)
             {
-                ColumnInfo col = cols.FirstOrDefault(c => c.staticName.ToUpper() == fieldName.ToUpper());
+                // as OM_Common.formatDataTableWithAllViewFields: the title and file name links give Title and FileLeafRef
+                string name = fieldName.ToUpper() == "LINKTITLE" || fieldName.ToUpper() == "LINKTITLENOMENU" ? "Title"
+                    : fieldName.ToUpper() == "LINKFILENAME" || fieldName.ToUpper() == "LINKFILENAMENOMENU" ? "FileLeafRef" : fieldName;
+                ColumnInfo col = cols.FirstOrDefault(c => c.staticName.ToUpper() == name.ToUpper());
                 if (col != null && !dt.Columns.Contains(col.name))
                 {
                     dt.Columns.Add(col.name, typeof(System.String));
-                    viewCols.Add(col);
+                    viewFields.Add(fieldName);
                 }
             }
             XmlNode items = getService<Lists>(tableInfo.ListUrl, "Lists").GetListItems(tableInfo.ListName, viewId, null, null, null, null, null);
             foreach (XmlElement row in getElements(items, "row"))
             {
-                dt.Rows.Add(viewCols.Select(c => (object)(row.HasAttribute("ows_" + c.staticName) ? Common.formatSpecialFieldValue(row.GetAttribute("ows_" + c.staticName)) : null)).ToArray());
+                dt.Rows.Add(viewFields.Select(f => (object)(row.HasAttribute("ows_" + f) ? Common.formatSpecialFieldValue(row.GetAttribute("ows_" + f)) : null)).ToArray());
             }
             return dt;
         }

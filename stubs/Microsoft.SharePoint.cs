@@ -174,7 +174,7 @@ namespace Microsoft.SharePoint
             foreach (string name in names) dt.Columns.Add(name, typeof(string));
             foreach (XElement item in items)
             {
-                dt.Rows.Add(names.Select(n => (object)(string)item.Attribute(n)).ToArray());
+                dt.Rows.Add(names.Select(n => (object)StubSite.Value(list, item, n)).ToArray());
             }
             return dt;
         }

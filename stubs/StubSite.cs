@@ -89,6 +89,14 @@ namespace SharePointStub
             return Convert.ToString(value, CultureInfo.InvariantCulture);
         }
 
+        // an item's value of a field; a computed field (LinkTitle) has the value of the field it refers to
+        public static string Value(XElement list, XElement item, string name)
+        {
+            XElement field = list.Elements("Field").FirstOrDefault(f => (string)f.Attribute("StaticName") == name);
+            XElement source = field == null ? null : field.Descendants("FieldRef").FirstOrDefault();
+            return (string)item.Attribute(source == null ? name : (string)source.Attribute("Name"));
+        }
+
         public static string[] ViewFields(XElement view)
         {
             return ((string)view.Attribute("Fields")).Split(',');

@@ -77,10 +77,10 @@ namespace SharePointBySql.WebServices
         public XmlNode GetListItems(string listName, string viewName, XmlNode query, XmlNode viewFields, string rowLimit, XmlNode queryOptions, string webID)
         {
             XElement list = StubSite.FindList(Web, listName);
-            string[] fields = StubSite.ViewFields(FindView(list, viewName)).Concat(new[] { "ID" }).ToArray();
+            string[] fields = StubSite.ViewFields(FindView(list, viewName)).Concat(new[] { "ID" }).Distinct().ToArray();
             return ToXmlNode(new XElement(soap + "listitems", new XAttribute(XNamespace.Xmlns + "rs", rs), new XAttribute(XNamespace.Xmlns + "z", z),
                 new XElement(rs + "data", new XAttribute("ItemCount", list.Elements("Item").Count()),
-                    list.Elements("Item").Select(i => Row(new XElement("Item", i.Attributes().Where(a => fields.Contains(a.Name.LocalName))))))));
+                    list.Elements("Item").Select(i => Row(new XElement("Item", fields.Where(f => StubSite.Value(list, i, f) != null).Select(f => new XAttribute(f, StubSite.Value(list, i, f)))))))));
         }
 
         // runs each Method of the batch (Cmd New, Update or Delete, Field elements by internal name)
@@ -142,6 +142,11 @@ namespace SharePointBySql.WebServices
         {
             XElement view = FindView(StubSite.FindList(Web, listName), viewName);
             XElement result = ViewElement(view);
+            // the view's sort, under Query as SharePoint answers it
+            if (view.Attribute("OrderBy") != null)
+            {
+                result.Add(new XElement(soap + "Query", new XElement(soap + "OrderBy", new XElement(soap + "FieldRef", new XAttribute("Name", (string)view.Attribute("OrderBy"))))));
+            }
             result.Add(new XElement(soap + "ViewFields", StubSite.ViewFields(view).Select(f => new XElement(soap + "FieldRef", new XAttribute("Name", f)))));
             return ToXmlNode(result);
         }

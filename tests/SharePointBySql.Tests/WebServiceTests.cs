@@ -29,6 +29,21 @@ namespace SharePointBySql.Tests
         }
 
         [Fact]
+        public void ViewsGiveTheObjectModelsColumnsAndValues()
+        {
+            foreach (string query in new[] { "SELECT * FROM Tasks", "SELECT * FROM [Tasks#:Due dates]" })
+            {
+                DataTable ws = TestSite.Select(query);
+                TestSite.UseMode(Common.SharepointAccess.ObjectModel);
+                DataTable om = TestSite.Select(query);
+                TestSite.UseMode(Common.SharepointAccess.WebService);
+                Assert.Equal(om.Columns.Cast<DataColumn>().Select(c => c.ColumnName), ws.Columns.Cast<DataColumn>().Select(c => c.ColumnName));
+                Assert.Equal(om.Rows.Cast<DataRow>().SelectMany(r => r.ItemArray), ws.Rows.Cast<DataRow>().SelectMany(r => r.ItemArray));
+                Assert.Contains("Title", ws.Columns.Cast<DataColumn>().Select(c => c.ColumnName));
+            }
+        }
+
+        [Fact]
         public void CommittedChangesAreSeenInTheObjectModel()
         {
             Assert.Equal(1, TestSite.Run("UPDATE Tasks SET Done = 1, [Due Date] = '2027-03-04 10:30:00', Description = NULL WHERE ID = 3").rowsAffected);
