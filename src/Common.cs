@@ -572,8 +572,8 @@ namespace SharePointBySql
                 // a placeholder, so that a later, shorter reference never matches inside a table name
                 string placeholder = "\u0001" + tableNames.Count + "\u0001";
                 tableNames.Add("[" + getTableNameForDB(tableInfo).Replace("]", "]]") + "]");
-                query = Regex.Replace(query, @"'(?:[^']|'')*'|\[\s*" + name + @"\s*\]", m => m.Value.StartsWith("'") ? m.Value : placeholder, RegexOptions.IgnoreCase);
-                query = Regex.Replace(query, "'(?:[^']|'')*'|(?<=^|[" + splitChars + "])" + name + "(?=$|[" + splitChars + "])", m => m.Value.StartsWith("'") ? m.Value : placeholder, RegexOptions.IgnoreCase);
+                query = Regex.Replace(query, @"'(?:[^']|'')*'|\[\s*" + name + @"\s*\]|(?<=^|[" + splitChars + "])" + name + "(?=$|[" + splitChars + "])",
+                    m => m.Value.StartsWith("'") ? m.Value : placeholder, RegexOptions.IgnoreCase);
             }
             return Regex.Replace(query, "\u0001(\\d+)\u0001", m => tableNames[int.Parse(m.Groups[1].Value)]);
         }
