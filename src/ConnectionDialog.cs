@@ -15,7 +15,9 @@ namespace SharePointBySql
         // the addresses used before
         private void ConnectionDialog_Load(object sender, EventArgs e)
         {
-            List<Setting<string>> websites = DAL_Setting<string>.GetAll();
+            List<Setting<string>> websites = null;
+            try { websites = DAL_Setting<string>.GetAll(); }
+            catch { } // a store that can't be read offers none
             if (websites != null)
             {
                 cboWebsite.Items.AddRange(websites.Select(s => (object)s.Value).ToArray());
@@ -38,15 +40,19 @@ namespace SharePointBySql
             string website = cboWebsite.Text.Trim();
             if (!website.EndsWith("/")) website += "/";
 
-            // an address used for the first time is remembered
-            List<Setting<string>> websites = DAL_Setting<string>.GetAll();
-            if (websites == null || !websites.Any(s => s.Value == website))
+            // an address used for the first time is remembered; a store that can't be read is left as it is
+            try
             {
-                Setting<string> setting = new Setting<string>(null);
-                setting.Id = Guid.NewGuid().ToString();
-                setting.Value = website;
-                DAL_Setting<string>.Insert(new List<Setting<string>> { setting });
+                List<Setting<string>> websites = DAL_Setting<string>.GetAll();
+                if (websites == null || !websites.Any(s => s.Value == website))
+                {
+                    Setting<string> setting = new Setting<string>(null);
+                    setting.Id = Guid.NewGuid().ToString();
+                    setting.Value = website;
+                    DAL_Setting<string>.Insert(new List<Setting<string>> { setting });
+                }
             }
+            catch { }
 
             Common.website = website;
             Common.ALL_SUBSITES_URL = null;

@@ -80,7 +80,8 @@ namespace SharePointBySql
         public static List<Setting<T>> GetAll()
         {
             // The list stays null until the first row is added. Callers therefore get null, not an
-            // empty list, when there are no rows or when reading fails.
+            // empty list, when there are no rows or no file. A file that can't be read throws, so
+            // that the write methods, which start from this list, never overwrite it.
             List<Setting<T>> itemList = null;
 
             IsolatedStorageFileStream dataFileStream = null;
@@ -106,7 +107,7 @@ namespace SharePointBySql
                     }
                 }
             }
-            catch
+            catch (FileNotFoundException)
             {
             }
             finally
@@ -136,8 +137,8 @@ namespace SharePointBySql
         /// <returns></returns>
         public static List<Setting<T>> GetByElementFilters(System.Collections.ArrayList elementFilters, System.Collections.ArrayList elementSorts)
         {
-            // As in GetAll, a failed read and a result with no matches both give null rather than
-            // an empty list.
+            // A failed read and a result with no matches both give null rather than an empty
+            // list.
             List<Setting<T>> itemList = null;
 
             IsolatedStorageFileStream dataFileStream = null;
@@ -207,7 +208,8 @@ namespace SharePointBySql
 
             // The current contents are read through GetAll before this method opens its own
             // streams, so the file is never open twice at once. GetAll returns null when the file
-            // is missing, unreadable or empty, so toRead is built from that null list.
+            // is missing or empty, so toRead is built from that null list; an unreadable file
+            // throws there and is left as it is.
             toRead = Common.GetDatatableFromItemList(DAL_Setting<T>.GetAll());
             toRead.TableName = "Settings"; //rename datatable name
 

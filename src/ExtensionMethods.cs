@@ -15,7 +15,7 @@ namespace SharePointBySql
 
             try
             {
-                file = new IsolatedStorageFileStream("Settings.xml", FileMode.Open, iso);
+                file = new IsolatedStorageFileStream(FileName, FileMode.Open, iso);
             }
             catch (FileNotFoundException)
             {

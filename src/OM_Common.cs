@@ -177,12 +177,19 @@ namespace SharePointBySql
             DataColumn dcName = new DataColumn("Name", typeof(System.String));
             dt.Columns.Add(dcName);
 
-            SPView view = GetView(GetList(tableInfo.ListUrl, tableInfo.ListName), tableInfo.ListView);
-
-            foreach (string viewField in view.ViewFields)
+            // the view's fields are read while its web is still open
+            using (SPSite oSite = new SPSite(tableInfo.ListUrl))
             {
-                dt.Rows.Add(dt.NewRow());
-                dt.Rows[dt.Rows.Count - 1]["Name"] = viewField;
+                using (SPWeb oWebsite = oSite.OpenWeb())
+                {
+                    SPView view = GetView(oWebsite.Lists[tableInfo.ListName], tableInfo.ListView);
+
+                    foreach (string viewField in view.ViewFields)
+                    {
+                        dt.Rows.Add(dt.NewRow());
+                        dt.Rows[dt.Rows.Count - 1]["Name"] = viewField;
+                    }
+                }
             }
 
             // ID and FileRef are always requested, even when the view does not show them.
@@ -545,6 +552,7 @@ namespace SharePointBySql
                         {
                             innerItems.Add(web.Url.Trim().ToLower());
                         }
+                        web.Dispose();
                     }
                     site.Dispose();
                     myweb.Dispose();
@@ -750,7 +758,7 @@ namespace SharePointBySql
                                             string colType = updateitem.Fields[dc.ColumnName].TypeAsString.ToUpper();
                                             if (Common.COLUMNTYPES_FORCHECK.Contains(colType))
                                             {
-                                                parseValue(ref updateitem, dc.ColumnName, Common.getColumnInfoBySPType(colType).dotNetType, dtItem.Rows[0][dc.ColumnName].ToString());
+                                                parseValue(ref updateitem, dc.ColumnName, Common.getColumnInfoBySPType(colType).dotNetType, dtItem.Rows[0].IsNull(dc) ? null : dtItem.Rows[0][dc.ColumnName].ToString());
                                             }
                                             else
                                             {

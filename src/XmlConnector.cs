@@ -1593,9 +1593,9 @@ public class XmlConnector
             // In case the table source is empty ...
             if (tableSource == null || tableSource.Rows.Count == 0)
             {
-                // Return the table source ...
-                elementsToUpdate.WriteXmlSchema(schemaStream);
-                elementsToUpdate.WriteXml(dataStream);
+                // No stored id can match: an empty table is written ...
+                elementsToUpdate.Clone().WriteXmlSchema(schemaStream);
+                elementsToUpdate.Clone().WriteXml(dataStream);
             }
             else
             {
@@ -1678,9 +1678,9 @@ public class XmlConnector
             // In case the table source is empty ...
             if (tableSource == null || tableSource.Rows.Count == 0)
             {
-                // Return the table source ...
-                elementsToDelete.WriteXmlSchema(schemaStream);
-                elementsToDelete.WriteXml(dataStream);
+                // Nothing is stored, so nothing is left: an empty table is written ...
+                elementsToDelete.Clone().WriteXmlSchema(schemaStream);
+                elementsToDelete.Clone().WriteXml(dataStream);
             }
             else
             {
@@ -1692,13 +1692,16 @@ public class XmlConnector
                     // A single quote is doubled so that it cannot end the string literal inside
                     // the filter expression.
                     String idValue = elementToDelete["Id"].ToString().Replace("'", "''");
+                    // A Guid id is converted to compare as one; the other id types take the
+                    // quoted text, which the filter converts to the column's type.
+                    String idLiteral = T_Type == typeof(Guid) ? "CONVERT('{" + idValue + "}','System.Guid')" : "'" + idValue + "'";
                     if (rowFilter == "")
                     {
-                        rowFilter = rowFilter + "Id <> CONVERT('{" + idValue + "}','System.Guid')";
+                        rowFilter = rowFilter + "Id <> " + idLiteral;
                     }
                     else
                     {
-                        rowFilter = rowFilter + " AND Id <> CONVERT('{" + idValue + "}','System.Guid')";
+                        rowFilter = rowFilter + " AND Id <> " + idLiteral;
                     }
                 }
                 // An empty elementsToDelete leaves the filter empty, and an empty RowFilter keeps

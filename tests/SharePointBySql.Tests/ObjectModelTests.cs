@@ -39,10 +39,10 @@ namespace SharePointBySql.Tests
         [Fact]
         public void ChangesAreRecordedAndCommittedToTheList()
         {
-            QueryResult update = TestSite.Run("UPDATE Tasks SET Status = 'Completed', Estimate = 3.75 WHERE ID = 1");
+            QueryResult update = TestSite.Run("UPDATE Tasks SET Status = 'Completed', Estimate = 3.75, [Due Date] = NULL WHERE ID = 1");
             Assert.True(update.succeeded && update.isNonQuery, update.feedBackMessage);
             Assert.Equal(1, update.rowsAffected);
-            Assert.True(TestSite.Commit());
+            Assert.Empty(TestSite.ClosingAlerts(() => Assert.True(TestSite.Commit())));
 
             Assert.True(TestSite.Run("INSERT INTO Tasks (Title, [Due Date], Done) VALUES ('Plan party', '2027-02-01', 1)").succeeded);
             Assert.True(TestSite.Commit());
@@ -53,6 +53,7 @@ namespace SharePointBySql.Tests
             Assert.Equal(new[] { "1", "3", "4" }, TestSite.Column(tasks, "ID"));
             Assert.Equal("Completed", tasks.Rows[0]["Status"]);
             Assert.Equal(3.75m, Convert.ToDecimal(tasks.Rows[0]["Estimate"]));
+            Assert.Equal(DBNull.Value, tasks.Rows[0]["Due Date"]);
             Assert.Equal(new DateTime(2027, 2, 1), tasks.Rows[2]["Due Date"]);
             Assert.Equal(true, tasks.Rows[2]["Done"]);
         }

@@ -1,6 +1,8 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
+using System.IO;
+using System.IO.IsolatedStorage;
 using System.Linq;
 using SharePointBySql;
 using Xunit;
@@ -66,6 +68,17 @@ namespace SharePointBySql.Tests
             Exception ex = Assert.Throws<Exception>(() => DAL_Setting<string>.Insert(new List<Setting<string>> { a }));
             Assert.Equal("ERROR: Duplicate Id.", ex.Message);
             Assert.Equal(2, DAL_Setting<string>.GetAll().Count);
+
+            // a data file that can't be read is neither hidden from the reader nor overwritten
+            var isf = Common.GetIsolateStorageFile();
+            Assert.False(ExtensionMethods.FileExists(isf, "Other.xml"));
+            using (var file = new IsolatedStorageFileStream("Settings.xml", FileMode.Append, isf)) file.WriteByte((byte)'<');
+            Func<long> length = () => { using (var file = isf.OpenFile("Settings.xml", FileMode.Open)) return file.Length; };
+            long before = length();
+            Assert.ThrowsAny<Exception>(() => DAL_Setting<string>.GetAll());
+            Assert.ThrowsAny<Exception>(() => DAL_Setting<string>.Insert(new List<Setting<string>> { NewSetting("http://other/") }));
+            Assert.Equal(before, length());
+            isf.Close();
         }
     }
 }

@@ -66,6 +66,25 @@ namespace SharePointBySql.Tests
 
             data.Position = 0; schema.Position = 0;
             Assert.Null(XmlConnector.GetElementById(data, schema, 9));
+
+            data.Position = 0; schema.Position = 0;
+            DataTable all = XmlConnector.GetAllElements(data, schema);
+            DataTable carla = all.Clone();
+            carla.ImportRow(all.Rows[2]);
+            Assert.Equal(new[] { "Anna", "bruno", "Dario" }, Names(Written((d, s) => XmlConnector.DeleteElementsById<int>(d, s, all, carla))));
+
+            // with nothing stored, an update or a delete stores none of the rows it is given
+            Assert.Empty(Names(Written((d, s) => XmlConnector.UpdateElementsById<int>(d, s, null, carla))));
+            Assert.Empty(Names(Written((d, s) => XmlConnector.DeleteElementsById<int>(d, s, all.Clone(), carla))));
+        }
+
+        // what a write leaves in new streams, read back
+        static DataTable Written(Action<Stream, Stream> write)
+        {
+            MemoryStream data = new MemoryStream(), schema = new MemoryStream();
+            write(data, schema);
+            data.Position = 0; schema.Position = 0;
+            return XmlConnector.GetAllElements(data, schema);
         }
 
         [Fact]
