@@ -1594,8 +1594,9 @@ public class XmlConnector
             if (tableSource == null || tableSource.Rows.Count == 0)
             {
                 // No stored id can match: an empty table is written ...
-                elementsToUpdate.Clone().WriteXmlSchema(schemaStream);
-                elementsToUpdate.Clone().WriteXml(dataStream);
+                DataTable empty = elementsToUpdate.Clone();
+                empty.WriteXmlSchema(schemaStream);
+                empty.WriteXml(dataStream);
             }
             else
             {
@@ -1679,8 +1680,9 @@ public class XmlConnector
             if (tableSource == null || tableSource.Rows.Count == 0)
             {
                 // Nothing is stored, so nothing is left: an empty table is written ...
-                elementsToDelete.Clone().WriteXmlSchema(schemaStream);
-                elementsToDelete.Clone().WriteXml(dataStream);
+                DataTable empty = elementsToDelete.Clone();
+                empty.WriteXmlSchema(schemaStream);
+                empty.WriteXml(dataStream);
             }
             else
             {
