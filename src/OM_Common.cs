@@ -22,7 +22,7 @@ namespace SharePointBySql
                 {
                     SPList oList = oWebsite.Lists[tableInfo.ListName];
                     ColumnInfo col;
-                    ColumnInfo dotNetType;
+                    ColumnInfo typeInfo;
                     foreach (SPField field in oList.Fields)
                     {
                         col = new ColumnInfo();
@@ -32,8 +32,8 @@ namespace SharePointBySql
                         col.type = field.Type.ToString();
                         col.required = field.Required;
                         col.readOnly = field.ReadOnlyField;
-                        dotNetType = Common.getColumnInfoBySPType(col.type.Trim().ToUpper());
-                        col.dotNetType = dotNetType.dotNetType;
+                        typeInfo = Common.getColumnInfoBySPType(col.type.Trim().ToUpper());
+                        col.dotNetType = typeInfo.dotNetType;
                         try
                         {
                             // The cast throws for any field that is not a number field. The empty
@@ -907,10 +907,7 @@ namespace SharePointBySql
         // to obtain all table info from the given website array
         public static List<TableInfo> getAllTableInfo(string[] websUrl)
         {
-            List<TableInfo> retVal = new List<TableInfo>();
-
             List<TableInfo> AllTableInfo = new List<TableInfo>();
-            List<string> AllTableName = new List<string>();
 
             foreach (string webUrl in websUrl)
             {
@@ -932,25 +929,19 @@ namespace SharePointBySql
                                 }
 
                                 AllTableInfo.Add(ti);
-                                AllTableName.Add((ti.ListUrl.Trim() + ti.ListName.Trim()).ToUpper());
                             }
                         }
                     }
                 }
             }
 
-            retVal = AllTableInfo;
-
-            return retVal;
+            return AllTableInfo;
         }
 
         // to obtain all table info from given specific website
         public static List<TableInfo> getTableInfo(string webUrl)
         {
-            List<TableInfo> retVal = new List<TableInfo>();
-
             List<TableInfo> AllTableInfo = new List<TableInfo>();
-            List<string> AllTableName = new List<string>();
 
             using (SPSite oSite = new SPSite(webUrl))
             {
@@ -970,15 +961,12 @@ namespace SharePointBySql
                             }
 
                             AllTableInfo.Add(ti);
-                            AllTableName.Add((ti.ListUrl.Trim() + ti.ListName.Trim()).ToUpper());
                         }
                     }
                 }
             }
 
-            retVal = AllTableInfo;
-
-            return retVal;
+            return AllTableInfo;
         }
 
         // to return the specified sharepoint group's users

@@ -73,7 +73,7 @@ namespace SharePointBySql
             // SelectedIndexChanged and does not start a query.
             for (int i = 0; i < listaGroups.Count; i++)
             {
-                cboGroup.Items.Add(listaGroups[i].ToString());
+                cboGroup.Items.Add(listaGroups[i]);
             }
         }
 
@@ -127,7 +127,6 @@ namespace SharePointBySql
 
                 XmlNodeList xPrincipali = xDoc.GetElementsByTagName("User");
                 bool impostato = false;
-                int contaColonne = 0;
                 int contaRighe = 0;
 
                 for (int i = 0; i < xPrincipali.Count; i++)
@@ -137,7 +136,6 @@ namespace SharePointBySql
                         foreach (XmlAttribute attributo in xPrincipali[i].Attributes)
                         {
                             tblResults.Columns.Add(attributo.Name, attributo.Name);
-                            contaColonne += 1;
                         }
                         impostato = true;
                     }
@@ -174,7 +172,6 @@ namespace SharePointBySql
 
                 XmlNodeList xPrincipali = xDoc.GetElementsByTagName("Group");
                 bool impostato = false;
-                int contaColonne = 0;
                 int contaRighe = 0;
 
                 for (int i = 0; i < xPrincipali.Count; i++)
@@ -184,7 +181,6 @@ namespace SharePointBySql
                         foreach (XmlAttribute attributo in xPrincipali[i].Attributes)
                         {
                             tblResults.Columns.Add(attributo.Name, attributo.Name);
-                            contaColonne += 1;
                         }
                         impostato = true;
                     }

@@ -688,7 +688,7 @@ public class XmlConnector
                                             {
                                                 Nullable<double> actual = row.Field<Nullable<double>>(ef.ElementName);
                                                 Nullable<double> expected = ef.ElementValue;
-                                                return (double)actual.GetValueOrDefault() == (double)expected.GetValueOrDefault()
+                                                return actual.GetValueOrDefault() == expected.GetValueOrDefault()
                                                     && actual.HasValue == expected.HasValue;
                                             });
                             }
@@ -699,7 +699,7 @@ public class XmlConnector
                                             {
                                                 Nullable<double> actual = row.Field<Nullable<double>>(ef.ElementName);
                                                 Nullable<double> expected = ef.ElementValue;
-                                                return (double)actual.GetValueOrDefault() != (double)expected.GetValueOrDefault()
+                                                return actual.GetValueOrDefault() != expected.GetValueOrDefault()
                                                     || !(actual.HasValue == expected.HasValue);
                                             });
                             }
@@ -710,7 +710,7 @@ public class XmlConnector
                                             {
                                                 Nullable<double> actual = row.Field<Nullable<double>>(ef.ElementName);
                                                 Nullable<double> expected = ef.ElementValue;
-                                                return (double)actual.GetValueOrDefault() > (double)expected.GetValueOrDefault()
+                                                return actual.GetValueOrDefault() > expected.GetValueOrDefault()
                                                     && actual.HasValue && expected.HasValue;
                                             });
                             }
@@ -721,7 +721,7 @@ public class XmlConnector
                                             {
                                                 Nullable<double> actual = row.Field<Nullable<double>>(ef.ElementName);
                                                 Nullable<double> expected = ef.ElementValue;
-                                                return (double)actual.GetValueOrDefault() < (double)expected.GetValueOrDefault()
+                                                return actual.GetValueOrDefault() < expected.GetValueOrDefault()
                                                     && actual.HasValue && expected.HasValue;
                                             });
                             }
@@ -766,7 +766,7 @@ public class XmlConnector
                                             {
                                                 Nullable<float> actual = row.Field<Nullable<float>>(ef.ElementName);
                                                 Nullable<float> expected = ef.ElementValue;
-                                                return (float)actual.GetValueOrDefault() == (float)expected.GetValueOrDefault()
+                                                return actual.GetValueOrDefault() == expected.GetValueOrDefault()
                                                     && actual.HasValue == expected.HasValue;
 
                                             });
@@ -778,7 +778,7 @@ public class XmlConnector
                                             {
                                                 Nullable<float> actual = row.Field<Nullable<float>>(ef.ElementName);
                                                 Nullable<float> expected = ef.ElementValue;
-                                                return (float)actual.GetValueOrDefault() != (float)expected.GetValueOrDefault()
+                                                return actual.GetValueOrDefault() != expected.GetValueOrDefault()
                                                     || !(actual.HasValue == expected.HasValue);
 
                                             });
@@ -790,7 +790,7 @@ public class XmlConnector
                                             {
                                                 Nullable<float> actual = row.Field<Nullable<float>>(ef.ElementName);
                                                 Nullable<float> expected = ef.ElementValue;
-                                                return (float)actual.GetValueOrDefault() > (float)expected.GetValueOrDefault()
+                                                return actual.GetValueOrDefault() > expected.GetValueOrDefault()
                                                     && actual.HasValue && expected.HasValue;
 
                                             });
@@ -802,7 +802,7 @@ public class XmlConnector
                                             {
                                                 Nullable<float> actual = row.Field<Nullable<float>>(ef.ElementName);
                                                 Nullable<float> expected = ef.ElementValue;
-                                                return (float)actual.GetValueOrDefault() < (float)expected.GetValueOrDefault()
+                                                return actual.GetValueOrDefault() < expected.GetValueOrDefault()
                                                     && actual.HasValue && expected.HasValue;
 
                                             });
